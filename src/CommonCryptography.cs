@@ -215,7 +215,7 @@ namespace Syvetix.Utils
                 }
             }
 
-            return Encoding.Unicode.GetString(ms.ToArray());
+            return Convert.ToBase64String(ms.ToArray());
         }
 
         public static string SimpleStringXor(string data, int key)
@@ -234,7 +234,7 @@ namespace Syvetix.Utils
         public static string AesDecrypt(string text, string key, string iv)
         {
             MemoryStream ms = new MemoryStream();
-            byte[] clearBytes = Encoding.Unicode.GetBytes(text);
+            byte[] clearBytes = Convert.FromBase64String(text);
 
             using (Aes aes = Aes.Create())
             {

@@ -89,6 +89,17 @@ namespace Syvetix.Utils.Tests
         }
 
         [Fact]
+        public void AesDecryptGivesBackWhatAesEncryptTook()
+        {
+            for (int k = 0; k < 200; k++)
+            {
+                var text = "msg " + k + " \u00e9\u4e2d";
+                var cipher = CommonCryptography.AesEncrypt(text, "0123456789abcdefXYZ", "ivivivivZZ");
+                Assert.Equal(text, CommonCryptography.AesDecrypt(cipher, "0123456789abcdefXYZ", "ivivivivZZ"));
+            }
+        }
+
+        [Fact]
         public void TripleDesMessageSurvivesUrlDecodedPlusSigns()
         {
             var sawPlus = false;
