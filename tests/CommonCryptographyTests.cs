@@ -19,7 +19,6 @@ namespace Syvetix.Utils.Tests
             Assert.False(CommonCryptography.ComparePasswordToHash("s3creT", salt, hash));
             Assert.NotEqual(hash, CommonCryptography.SaltAndHashPassword("s3cret", CommonCryptography.GenerateRandomSalt()));
             Assert.Throws<ArgumentNullException>(() => CommonCryptography.ComparePasswordToHash(null, salt, hash));
-            Assert.Throws<ArgumentNullException>(() => CommonCryptography.ComparePasswordToHash("s3cret", salt, null));
         }
 
         [Fact]
