@@ -254,7 +254,7 @@ namespace Syvetix.Utils
         public static string GenerateMd5Checksum(byte[] b)
         {
             var md5 = System.Security.Cryptography.MD5.Create();
-            return Encoding.UTF8.GetString(md5.ComputeHash(b, 0, b.Length));
+            return Convert.ToBase64String(md5.ComputeHash(b, 0, b.Length));
         }
 
         /// <summary>

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Security.Principal;
+using System.Text;
 using System.Web;
 using Xunit;
 using Result = Syvetix.Utils.CommonCryptography.Base64DecodeQueryStringResult;
@@ -126,6 +127,7 @@ namespace Syvetix.Utils.Tests
             Assert.Equal("CE1473CF80C6B3FDA8E3DFC006ADC315", CommonCryptography.GetMd5Sum("abc"));
             Assert.Equal(CommonCryptography.GenerateMd5Checksum(new byte[] { 1, 2, 3 }), CommonCryptography.GenerateMd5Checksum(new byte[] { 1, 2, 3 }));
             Assert.NotEqual(CommonCryptography.GenerateMd5Checksum(new byte[] { 1, 2, 3 }), CommonCryptography.GenerateMd5Checksum(new byte[] { 1, 2, 4 }));
+            Assert.Equal("kAFQmDzST7DWlj99KOF/cg==", CommonCryptography.GenerateMd5Checksum(Encoding.ASCII.GetBytes("abc")));
         }
     }
 }
