@@ -220,11 +220,10 @@ namespace Syvetix.Utils
 
         public static string SimpleStringXor(string data, int key)
         {
-            StringBuilder sb = new StringBuilder(data);
             StringBuilder result = new StringBuilder(data.Length);
             for (int i = 0; i < data.Length; i++)
             {
-                char c = sb[i];
+                char c = data[i];
                 c = (char) (c ^ key);
                 result.Append(c);
             }
