@@ -233,7 +233,7 @@ namespace Syvetix.Utils
         public static string AesDecrypt(string text, string key, string iv)
         {
             MemoryStream ms = new MemoryStream();
-            byte[] clearBytes = Convert.FromBase64String(text);
+            byte[] cipherBytes = Convert.FromBase64String(text);
 
             using (Aes aes = Aes.Create())
             {
@@ -242,7 +242,7 @@ namespace Syvetix.Utils
                 using (CryptoStream cs = new CryptoStream(ms, aes.CreateDecryptor(), CryptoStreamMode.Write))
                 {
 
-                    cs.Write(clearBytes, 0, clearBytes.Length);
+                    cs.Write(cipherBytes, 0, cipherBytes.Length);
                     cs.Close();
                 }
             }
